@@ -1,0 +1,23 @@
+namespace I2.Loc
+{
+	/// <summary>
+	/// Shorthand overloads that default FixForRTL to false and maxLineLengthForRTL to 0.
+	/// </summary>
+	public static class ScriptLocalization
+	{
+        public static string Get( string Term )
+        {
+            return Get(Term, false, 0);
+        }
+
+        public static string Get( string Term, bool FixForRTL )
+        {
+            return Get(Term, FixForRTL, 0 );
+        }
+
+        public static string Get( string Term, bool FixForRTL, int maxLineLengthForRTL )
+        {
+            return LocalizationManager.GetTermTranslation( Term, FixForRTL, maxLineLengthForRTL );
+        }
+    }
+}
