@@ -37,7 +37,7 @@ public class Map : MonoBehaviour {
 
 	GameObject[] cacheObjs = new GameObject[MapUtils.cacheSize];
 
-	MapExt.Stage      currentStage;
+	public MapExt.Stage      currentStage;
 
 	Dictionary <IntVec2, Transform>  corpseTable = new Dictionary <IntVec2, Transform>();
 
@@ -199,6 +199,7 @@ public class Map : MonoBehaviour {
 				if (stage.randomEvent == MapExt.StageEvent.BunnyGiant || stage.randomEvent == MapExt.StageEvent.FrogRain) {
 					if (PlayerData.Inst.effectiveGameCount.val <= 8) {
 						Debug.Log ("Not enough games played, skipping special levels.");
+						stage = prevStage;
 						continue;
 					}
 				}

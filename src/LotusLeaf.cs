@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LotusLeaf : MonoBehaviour
+{
+    private Map map;
+
+    public void Init(Map map)
+    {
+        this.map = map;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Scorpion : Actor
+{
+    public void Die()
+    {
+        Destroy(gameObject);
+    }
+}
