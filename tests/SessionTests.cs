@@ -115,6 +115,24 @@ public class SessionTests
 	}
 
 	[Fact]
+	public void FriendKeepsInStepThroughATurnMidRoll()
+	{
+		Play.Start();
+		int friends = 0;
+		Singleton<GameEventManager>.Inst.Subscribe(GE.FriendCountChanged, a => friends = (int)a["count"]);
+		var friend = Play.Map.SpawnFriendCube(CubeSpec.table["plain"], Play.At(1, 1).ToVector3(0.5f)).GetComponent<Cube>();
+		Play.Control.OnForwardDown();
+		Play.Until(() => friends == 1);
+		Play.Until(() => Play.Leader.transform.position.z > Play.At(0, 5).y + 0.3f);
+		Play.Control.OnRightDown();
+		Play.Until(() => Play.Tile(Play.Leader).x == 7);
+		Play.Control.OnRightUp();
+		Play.Seconds(1.5f);
+		Assert.Equal(1, friends);
+		Assert.Equal(1, Play.Tile(friend).RectDistance(Play.Tile(Play.Leader)));
+	}
+
+	[Fact]
 	public void SorterDropsACubeNoLongerLinked()
 	{
 		Play.Start();
@@ -127,7 +145,7 @@ public class SessionTests
 		Play.Control.OnForwardDown();
 		Play.Seconds(0.5f);
 		Assert.Equal(Play.At(1, 1), Play.Tile(tail.transform));
-		tail.transform.position = Play.At(3, -3).ToVector3(0.5f);
+		tail.transform.position = Play.At(1, 0).ToVector3(0.5f);
 		Play.Control.OnForwardDown();
 		Play.Until(() => friends == 1, 20);
 	}
@@ -171,5 +189,42 @@ public class SessionTests
 		Play.Control.OnForwardDown();
 		Play.Seconds(1);
 		Assert.Equal(Global.startPos, Play.Tile(Play.Leader));
+	}
+
+	[Fact]
+	public void FloorsFollowTheirWeights()
+	{
+		Play.Start();
+		var names = Enumerable.Range(0, 1000).Select(i => Play.Map.CreateFloor(new IntVec2(0, -50)).name).ToList();
+		Assert.InRange(names.Count(n => n.StartsWith("grass_01")), 850, 950);
+		Assert.DoesNotContain(names, n => n.StartsWith("grass_02"));
+		for (int y = 0; y < Global.startPos.y; y++)
+			for (int x = 0; x < 12; x++)
+				Assert.Contains(Play.Map[new IntVec2(x, y)].tileType, new[] { TileType.FLOOR, TileType.TREE });
+	}
+
+	[Fact]
+	public void GridWrapsAtTheSidesAndPastTheLastRow()
+	{
+		Play.Start();
+		Assert.Same(Play.Map[new IntVec2(11, 30)], Play.Map[new IntVec2(-1, 30)]);
+		Assert.Same(Play.Map[new IntVec2(3, 30)], Play.Map[new IntVec2(3, 270)]);
+	}
+
+	[Theory]
+	[InlineData(1, true)]
+	[InlineData(2, false)]
+	public void NailsOnBothSidesHintToMoveForward(int right, bool hint)
+	{
+		Play.Start();
+		bool hinted = false;
+		Singleton<GameEventManager>.Inst.Subscribe(GE.UseMoveForward, a => hinted = true);
+		Play.Set(TileType.NAIL_BOARD, Play.At(-1, 1), Play.At(right, 1));
+		Play.Control.OnForwardDown();
+		Engine.Step(2);
+		Play.Control.OnForwardDown();
+		Play.Seconds(0.5f);
+		Assert.Equal(Play.At(0, 1), Play.Tile(Play.Leader));
+		Assert.Equal(hint, hinted);
 	}
 }
