@@ -12,6 +12,11 @@ public class BulletStraight : MonoBehaviour
     private float travelled = 0f;
     private bool flying = false;
 
+    public static bool IsPlayerBullet(GameObject o)
+    {
+        return o.GetComponent<BulletStraight>() && o.layer == LayerMask.NameToLayer("PlayerBullet");
+    }
+
     public void Init(Vector3 position, Vector3 direction, float speed, int range, string layerName)
     {
         gameObject.layer = LayerMask.NameToLayer(layerName);

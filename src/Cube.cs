@@ -198,10 +198,9 @@ public class Cube : MonoBehaviour
 		if (!allowEnemyCollisionDamage)
 			return;
 		var o = col.gameObject;
-		var bullet = o.GetComponent<BulletStraight>();
 		if (o.GetComponent<Bee>() || o.GetComponent<Frog>() || o.GetComponent<Snake>() || o.GetComponent<Scorpion>()
 			|| o.GetComponent<BunnyKing>() || o.GetComponent<ShooterFlower>()
-			|| (bullet && o.layer != LayerMask.NameToLayer("PlayerBullet")))
+			|| (o.GetComponent<BulletStraight>() && !BulletStraight.IsPlayerBullet(o)))
 		{
 			Die();
 		}

@@ -61,8 +61,7 @@ public class Frog : Actor
 
     void OnTriggerEnter(Collider col)
     {
-        var bullet = col.gameObject.GetComponent<BulletStraight>();
-        if (bullet != null && col.gameObject.layer == LayerMask.NameToLayer("PlayerBullet"))
+        if (BulletStraight.IsPlayerBullet(col.gameObject))
         {
             Die();
         }

@@ -47,8 +47,7 @@ public class ShooterFlower : Actor
 
     void OnTriggerEnter(Collider col)
     {
-        var bullet = col.gameObject.GetComponent<BulletStraight>();
-        if (bullet != null && col.gameObject.layer == LayerMask.NameToLayer("PlayerBullet"))
+        if (BulletStraight.IsPlayerBullet(col.gameObject))
         {
             Die();
         }

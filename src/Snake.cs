@@ -68,8 +68,7 @@ public class Snake : Actor
 
     void OnTriggerEnter(Collider col)
     {
-        var bullet = col.gameObject.GetComponent<BulletStraight>();
-        if (bullet != null && col.gameObject.layer == LayerMask.NameToLayer("PlayerBullet"))
+        if (BulletStraight.IsPlayerBullet(col.gameObject))
         {
             Die();
         }

@@ -36,15 +36,17 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void FistsKillABeeAhead()
+	public void FistsKillCreaturesAhead()
 	{
 		Play.Start("boxer");
 		var bee = Play.Map.CreateBee(Play.At(0, 8), new IntVec2(0, -1)).GetComponent<Bee>();
 		bee.velocity = Vector3.zero;
+		Play.Set(TileType.SHOOTER_FLOWER, Play.At(0, 9));
+		var flower = Object.FindObjectOfType<ShooterFlower>();
 		Play.Control.OnForwardDown();
 		Play.Until(() => Object.FindObjectOfType<BulletStraight>() != null);
 		Assert.Equal(LayerMask.NameToLayer("PlayerBullet"), Object.FindObjectOfType<BulletStraight>().gameObject.layer);
-		Play.Until(() => !bee, 30);
+		Play.Until(() => !bee && !flower, 30);
 		Assert.False(Play.Leader.IsFallingOrDead);
 	}
 
