@@ -62,24 +62,24 @@ static class Play
 		Engine.Step((int)Math.Ceiling(s * 30));
 	}
 
+	// Private members of the game's classes: target is an instance, or a Type for static members.
+	const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
+
+	static Type TypeOf(object target) { return target as Type ?? target.GetType(); }
+	static object Instance(object target) { return target is Type ? null : target; }
+
 	public static object Call(object target, string method, params object[] args)
 	{
-		var flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-		var type = target as Type ?? target.GetType();
-		return type.GetMethod(method, flags).Invoke(target is Type ? null : target, args);
+		return TypeOf(target).GetMethod(method, Any).Invoke(Instance(target), args);
 	}
 
 	public static void SetField(object target, string name, object value)
 	{
-		var flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-		var type = target as Type ?? target.GetType();
-		type.GetField(name, flags).SetValue(target is Type ? null : target, value);
+		TypeOf(target).GetField(name, Any).SetValue(Instance(target), value);
 	}
 
 	public static T Field<T>(object target, string name)
 	{
-		var flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-		var type = target as Type ?? target.GetType();
-		return (T)type.GetField(name, flags).GetValue(target is Type ? null : target);
+		return (T)TypeOf(target).GetField(name, Any).GetValue(Instance(target));
 	}
 }
