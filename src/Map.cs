@@ -686,8 +686,9 @@ public class Map : MonoBehaviour {
 			var stageIndex = GetStageIndex(relativeLeaderPos.y);
 			MapExt.Stage  stage = mapStage[stageIndex];
 
-			// Entering the last stage in the list triggers expansion before that stage is used.
-			if (stageIndex == mapStage.Count - 1) {
+			// Entering the last stage in the list triggers expansion before that stage is used, and
+			// so does a row that the view or a front bee spawn reads lying past it.
+			if (stageIndex == mapStage.Count - 1 || GetStageIndex(relativeLeaderPos.y + visibleRectMax.y + 1) == -1) {
 				ExpandMap();
 			}
 			
@@ -903,6 +904,8 @@ public class Map : MonoBehaviour {
 			this[p].tileType = TileType.HOLE;
 
 			LotusLeaf lotusleaf = activeTiles[p].GetComponentInChildren<LotusLeaf>();
+			// The cell no longer holds the leaf, which goes back to the pool once it has sunk.
+			activeTiles[p] = CreateHole(p).transform;
 			
 			lotusleaf.transform.DOMoveY(-2f, 0.6f).OnComplete(()=> {
 				MapPoolManager.Inst.PoolDestroy(lotusleaf.gameObject);

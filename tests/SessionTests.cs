@@ -53,6 +53,27 @@ public class SessionTests
 		Assert.Equal(last.name, Play.Map.currentStage.name);
 	}
 
+	[Fact]
+	public void LandGoesOnPastABlockEndingInAShortStage()
+	{
+		Play.SetField(typeof(Map), "generatedStageCount", 7);
+		Play.Start(seed: 25);
+		var stages = Play.Field<List<Stage>>(Play.Map, "mapStage");
+		Assert.Equal(15, stages.Last().length);
+		int total = stages.Sum(s => s.length);
+		// The leader is carried north a row a frame, and the view follows as UpdateFloors has it.
+		for (int y = Global.startPos.y + 1; y < total + 20; y++)
+		{
+			Play.Leader.transform.position = new IntVec2(6, y).ToVector3(0.5f);
+			Engine.Step();
+			Play.Map.ShowMapAt(Play.Tile(Play.Leader));
+		}
+		var tiles = Play.Field<Dictionary<IntVec2, Transform>>(Play.Map, "activeTiles");
+		Assert.Contains(tiles, t => t.Key.y > total + 30);
+		foreach (var t in tiles)
+			Assert.Equal(Play.Map[t.Key].tileType == TileType.TREE, t.Value.GetComponentInChildren<Tree>() != null);
+	}
+
 	static List<Stage> Generate(int maxSize, int difficulty)
 	{
 		return (List<Stage>)Play.Call(typeof(Map), "GenerateStages", maxSize, difficulty);
