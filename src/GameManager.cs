@@ -33,6 +33,7 @@ public class GameManager : Singleton<GameManager>
 		var audio = audioObj.AddComponent<AudioManager>();
 		audio.bgSource = audioObj.AddComponent<AudioSource>();
 		audio.bgSource.clip = Resources.Load<AudioClip>("Sound/Music");
+		audio.bgSource.loop = true;
 		audioObj.SetActive(true);
 
 		var events = Singleton<GameEventManager>.Inst;

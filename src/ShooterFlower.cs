@@ -42,6 +42,7 @@ public class ShooterFlower : Actor
 
     public void Die()
     {
+        map[transform.position.RoundToInt()].tileType = TileType.FLOOR;
         Destroy(gameObject);
     }
 

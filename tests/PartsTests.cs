@@ -74,8 +74,9 @@ public class PartsTests
 		audio.SetMusicPitch(2f);
 		Engine.Step(5);
 		Assert.InRange(audio.bgSource.pitch, 1.1f, 1.9f);
-		Engine.Step(5);
+		Engine.Step(35);
 		Assert.Equal(2f, audio.bgSource.pitch);
+		// Past the clip's length: the music loops.
 		Assert.True(audio.bgSource.isPlaying);
 		Singleton<PlayerData>.Inst.music = false;
 		Engine.Step();

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Linq;
 using MapExt;
 using UnityEngine;
@@ -47,6 +48,7 @@ public class WorldTests
 		Play.Until(() => Object.FindObjectOfType<BulletStraight>() != null);
 		Assert.Equal(LayerMask.NameToLayer("PlayerBullet"), Object.FindObjectOfType<BulletStraight>().gameObject.layer);
 		Play.Until(() => !bee && !flower, 30);
+		Assert.Equal(TileType.FLOOR, Play.Map[Play.At(0, 9)].tileType);
 		Assert.False(Play.Leader.IsFallingOrDead);
 	}
 
@@ -136,6 +138,24 @@ public class WorldTests
 		Play.Until(() => Play.Tile(friend).y > Play.At(0, 3).y);
 		Assert.False(friend.IsFallingOrDead);
 		Assert.True(!leaf || leaf.transform.position.y < 0);
+	}
+
+	[Fact]
+	public void SunkLeafLeavesItsCell()
+	{
+		Play.Start();
+		Play.Set(TileType.LOTUS_LEAF, Play.At(0, 1));
+		Play.Map[Play.At(-1, 17)].tileType = TileType.LOTUS_LEAF;
+		var sunk = Object.FindObjectsOfType<LotusLeaf>().Single(l => Play.Tile(l) == Play.At(0, 1));
+		Singleton<GameEventManager>.Inst.Dispatch(GE.StartingFalling, new Hashtable { { "obj", Play.Leader.gameObject }, { "p", (IntVec2?)Play.At(0, 1) } });
+		Play.Seconds(1);
+		Play.Map.ShowMapAt(Play.At(0, 1));
+		var leaf = Object.FindObjectsOfType<LotusLeaf>().Single(l => Play.Tile(l) == Play.At(-1, 17));
+		Assert.Same(sunk, leaf);
+		Play.Map.ShowMapAt(Play.At(0, 9));
+		Play.Seconds(5);
+		Assert.True(leaf.gameObject.activeSelf);
+		Assert.Equal(0f, leaf.transform.position.y);
 	}
 
 	[Fact]
