@@ -20,6 +20,7 @@ static class Program
 	};
 
 	static int friends;
+	static bool hint;
 
 	static int Main(string[] args)
 	{
@@ -33,6 +34,7 @@ static class Program
 
 		var game = Singleton<GameManager>.Inst;
 		Singleton<GameEventManager>.Inst.Subscribe(GE.FriendCountChanged, a => friends = (int)a["count"]);
+		Singleton<GameEventManager>.Inst.Subscribe(GE.UseMoveForward, a => hint = true);
 		game.StartGameSession(resId);
 		Camera.main.gameObject.AddComponent<FPS>();
 		var control = Singleton<CubeController>.Inst;
@@ -98,6 +100,9 @@ static class Program
 		var s = game.session;
 		Console.WriteLine("score " + s.score + "  coins " + s.coins + "  keys " + s.keyCount + "  friends " + friends
 			+ "  stage " + (map.currentStage != null ? map.currentStage.name : "-") + "  " + string.Join(" ", GUI.labels));
+		if (hint)
+			Console.WriteLine("hint: press w to roll forward");
+		hint = false;
 		if (s.over)
 			Console.WriteLine("game over");
 	}

@@ -1,8 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): plain holders that keep values and draw or play nothing:
-// Debug, LayerMask, PlayerPrefs, attributes, Screen, Camera, renderers and materials, particles, audio,
+// Debug, LayerMask, PlayerPrefs (kept in a file beside the program), attributes, Screen, Camera, renderers and materials, particles, audio,
 // RenderTexture, Graphics, GUI (labels kept for the host), TextAsset.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace UnityEngine;
 
@@ -39,13 +41,29 @@ public struct LayerMask
 }
 
 /// <summary>Kept in memory only; Engine.Reset clears it.</summary>
+/// <summary>Kept between runs, as Unity keeps them: one "key=value" a line in a file beside the program.</summary>
 public static class PlayerPrefs
 {
-    static readonly Dictionary<string, int> values = new Dictionary<string, int>();
+    static readonly string file = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.txt");
+    static Dictionary<string, int> values;
 
-    public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) ? v : defaultValue;
-    public static void SetInt(string key, int value) => values[key] = value;
-    internal static void DeleteAll() => values.Clear();
+    static Dictionary<string, int> Values => values ??= File.Exists(file)
+        ? File.ReadAllLines(file).Select(l => l.Split('=')).ToDictionary(f => f[0], f => int.Parse(f[1]))
+        : new Dictionary<string, int>();
+
+    public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) ? v : defaultValue;
+
+    public static void SetInt(string key, int value)
+    {
+        Values[key] = value;
+        File.WriteAllLines(file, values.Select(kv => kv.Key + "=" + kv.Value));
+    }
+
+    internal static void DeleteAll()
+    {
+        values = new Dictionary<string, int>();
+        File.Delete(file);
+    }
 }
 
 public sealed class HideInInspector : Attribute { }
