@@ -111,7 +111,8 @@ public class Map : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Called when the leader enters the last stage in mapStage. That last stage is kept as the new
+	/// Called when the leader enters the last stage in mapStage, or when a row that the view or a
+	/// front bee spawn reads lies past it. That last stage is kept as the new
 	/// first stage, and fresh stages fill the rest of one block length behind it.
 	/// </summary>
 	private void ExpandMap() {
