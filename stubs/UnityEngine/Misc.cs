@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): plain holders that keep values and draw or play nothing:
-// Debug, LayerMask, PlayerPrefs (kept in a file beside the program), attributes, Screen, Camera, renderers and materials, particles, audio,
-// RenderTexture, Graphics, GUI (labels kept for the host), TextAsset.
+// Debug, LayerMask, PlayerPrefs (kept in a file beside the program), attributes, Screen, Camera,
+// renderers and materials, particles, audio, RenderTexture, Graphics, GUI (labels kept for the host),
+// TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +41,6 @@ public struct LayerMask
     }
 }
 
-/// <summary>Kept in memory only; Engine.Reset clears it.</summary>
 /// <summary>Kept between runs, as Unity keeps them: one "key=value" a line in a file beside the program.</summary>
 public static class PlayerPrefs
 {
