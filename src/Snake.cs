@@ -48,11 +48,6 @@ public class Snake : Actor
     public void Die()
     {
         moving = false;
-        if (tail)
-        {
-            Destroy(tail.gameObject);
-        }
-        tail = null;
         Destroy(gameObject);
     }
 
