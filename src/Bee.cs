@@ -51,10 +51,10 @@ public class Bee : Actor
             transform.position += velocity * Time.deltaTime;
             meshRenderer.material.color = new Color(1, 1, 1, Mathf.Min(timer * 2, 1));
 
-            // alpha = min((8 − timer)·2, 1), so the bee is opaque until 7.5 s. At timer 7.75 the
-            // alpha is 0.5, and it reaches 0 at 8 s.
+            // alpha = min(timer·2, (8 − timer)·2, 1), so the bee fades in over 0.5 s and is opaque
+            // until 7.5 s. At timer 7.75 the alpha is 0.5, and it reaches 0 at 8 s.
             var rate = (moveDuration - timer) * 2;
-            meshRenderer.material.color = new Color(1, 1, 1, Mathf.Min(rate, 1));
+            meshRenderer.material.color = new Color(1, 1, 1, Mathf.Min(rate, Mathf.Min(timer * 2, 1)));
 
             if (timer > moveDuration)
             {

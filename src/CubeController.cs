@@ -115,8 +115,8 @@ public class CubeController : Singleton<CubeController>
 		if (HasMemberSkill(CubeSkill.FistShooter))
 		{
 			int num = CountMemberSkill(CubeSkill.FistShooter);
-			num = Mathf.Max(1, num);
-			// One shooter fires every 4th step, two every 3rd, three every 2nd.
+			num = Mathf.Max(1, Mathf.Min(num, 4));
+			// One shooter fires every 4th step, two every 3rd, three every 2nd, four or more every step.
 			if (step % (5 - num) == 0)
 			{
 				GameObject gameObject = Utils.MakeResObj<GameObject>("Floors/bullet_fist");

@@ -41,6 +41,8 @@ public class Map : MonoBehaviour {
 
 	Dictionary <IntVec2, Transform>  corpseTable = new Dictionary <IntVec2, Transform>();
 
+	System.Action<Hashtable>  startingFallingHandler;
+
 	public void Init() {
 		// The grid holds two block lengths so that ExpandMap can write the next block while the
 		// current one is still in use.
@@ -54,7 +56,9 @@ public class Map : MonoBehaviour {
 			}
 		}
 		// Lotus leaves sink through this event handler when something starts falling on them.
-		Singleton<GameEventManager>.Inst.Subscribe(GE.StartingFalling, args => OnStartFallingInTile(args["obj"] as GameObject, args["p"] as IntVec2?));
+		// Clear takes it off again.
+		startingFallingHandler = args => OnStartFallingInTile(args["obj"] as GameObject, args["p"] as IntVec2?);
+		Singleton<GameEventManager>.Inst.Subscribe(GE.StartingFalling, startingFallingHandler);
 
 		// Fixtures are set before the first ShowMapAt so that the first tiles built already show
 		// them.
@@ -102,6 +106,7 @@ public class Map : MonoBehaviour {
 		basePosOffset = 0;
 		corpseTable.Clear();
 		activeTiles.Clear();
+		Singleton<GameEventManager>.Inst.Unsubscribe(GE.StartingFalling, startingFallingHandler);
 		// The grid is dropped here, so Init must run again before the map is shown or updated.
 		grid = null;
 
@@ -425,6 +430,8 @@ public class Map : MonoBehaviour {
 
 		switch (cell.tileType) {
 		case TileType.FLOOR:
+		case TileType.UNSTABLE_FLOOR:
+		case TileType.UNSTABLE_FLOOR_SHAKING:
 			cubeObj = CreateFloor (key);
 			break;
 		case TileType.HOLE:
@@ -667,9 +674,9 @@ public class Map : MonoBehaviour {
 		var res = new List<IntVec2>();
 		foreach (var key in activeTiles.Keys) {
 			var tile = this[key];
-			if (tile.tileType == TileType.LOTUS_LEAF) {
+			if (tile.tileType == type) {
 				var pos = position.RoundToInt();
-				// Only leaves within range that lie strictly ahead of the position count.
+				// Only tiles within range that lie strictly ahead of the position count.
 				if (key.RectDistance(pos) <= range && key.y - pos.y > 0) { // NO BACK TRACKING
 					res.Add(key);
 				}
@@ -812,7 +819,8 @@ public class Map : MonoBehaviour {
 			this[p].tileType = TileType.FLOAT_LOG;
 
 			//reset position...
-			CreateFloatLog(p);
+			MapPoolManager.Inst.PoolDestroy(activeTiles[p].gameObject);
+			activeTiles[p] = CreateFloatLog(p).transform;
 		}
 
 	}

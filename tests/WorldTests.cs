@@ -53,6 +53,18 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void FiveFistShootersFireEveryStep()
+	{
+		var game = Play.Start("boxer");
+		foreach (var p in new[] { Play.At(1, 1), Play.At(-1, 1), Play.At(1, 2), Play.At(-1, 2) })
+			Play.Map.SpawnFriendCube(CubeSpec.table["boxer"], p.ToVector3(0.5f));
+		Play.Control.OnForwardDown();
+		Play.Until(() => game.session.score == 2);
+		Assert.Equal(5, Play.Control.CountMemberSkill(CubeSkill.FistShooter));
+		Assert.NotNull(Object.FindObjectOfType<BulletStraight>());
+	}
+
+	[Fact]
 	public void AlienComesBackAhead()
 	{
 		var game = Play.Start("alien");
@@ -101,6 +113,21 @@ public class WorldTests
 		Assert.Equal(TileType.FLOOR, Play.Map[Play.At(0, 4)].tileType);
 		Play.Seconds(2);
 		Assert.InRange(game.session.coins, 3 + 25, 3 + 49);
+	}
+
+	[Fact]
+	public void UnstableFloorShowsThenShakesIntoAHole()
+	{
+		var game = Play.Start();
+		Play.Set(TileType.UNSTABLE_FLOOR, Play.At(0, 1));
+		var tile = Play.Field<System.Collections.Generic.Dictionary<IntVec2, Transform>>(Play.Map, "activeTiles")[Play.At(0, 1)];
+		Play.Control.OnForwardDown();
+		Play.Until(() => game.session.score == 1);
+		Assert.Equal(TileType.UNSTABLE_FLOOR_SHAKING, Play.Map[Play.At(0, 1)].tileType);
+		Play.Seconds(1.6f);
+		Assert.Equal(TileType.HOLE, Play.Map[Play.At(0, 1)].tileType);
+		Play.Seconds(0.8f);
+		Assert.True(tile.position.y < -1);
 	}
 
 	[Fact]
