@@ -12,7 +12,7 @@ namespace DG.Tweening;
 
 public delegate void TweenCallback();
 
-public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InBack, OutBack }
+public enum Ease { Unset, Linear, OutQuad, OutBack }
 
 public abstract class Tween
 {
@@ -26,8 +26,6 @@ public abstract class Tween
     internal Sequence owner;
     float position;
     int completedLoops;
-
-    public bool IsActive() => !killed;
 
     /// <summary>With complete, jumps to the end and calls OnComplete first.</summary>
     public void Kill(bool complete = false)
@@ -189,16 +187,13 @@ public static class DOTween
         rng = new System.Random(7);
     }
 
-    // Standard easing curves of x in [0, 1]; the Back ones overshoot (s = 1.70158).
+    // Standard easing curves of x in [0, 1]; OutBack overshoots (s = 1.70158).
     internal static float Evaluate(Ease e, float x)
     {
         const float s = 1.70158f, s1 = s + 1;
         switch (e)
         {
             case Ease.Linear: return x;
-            case Ease.InQuad: return x * x;
-            case Ease.InOutQuad: return x < 0.5f ? 2 * x * x : 1 - (2 - 2 * x) * (2 - 2 * x) / 2;
-            case Ease.InBack: return s1 * x * x * x - s * x * x;
             case Ease.OutBack: { float u = x - 1; return 1 + s1 * u * u * u + s * u * u; }
             default: return 1 - (1 - x) * (1 - x);   // OutQuad, Unset
         }

@@ -13,7 +13,6 @@ namespace UnityEngine;
 public static class Debug
 {
     public static void Log(object message, Object context = null) => Console.Error.WriteLine(message);
-    public static void LogWarning(object message, Object context = null) => Console.Error.WriteLine("Warning: " + message);
     public static void LogError(object message, Object context = null) => Console.Error.WriteLine("Error: " + message);
     public static void Break() => Console.Error.WriteLine("Debug.Break");
 }
@@ -67,10 +66,7 @@ public static class PlayerPrefs
 }
 
 public sealed class HideInInspector : Attribute { }
-public sealed class SerializeField : Attribute { }
 public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
 /// <summary>Settable by the host; Engine.Reset restores 1080 x 1920.</summary>
 public static class Screen
@@ -175,7 +171,6 @@ public class RenderTexture : Object
 
 public static class Graphics
 {
-    public static void Blit(RenderTexture source, RenderTexture dest) { }
     public static void Blit(RenderTexture source, RenderTexture dest, Material mat) { }
 }
 
@@ -198,7 +193,6 @@ public static class GUI
     /// <summary>The texts drawn by GUI.Label in the last frame (cleared when a frame starts), for the host.</summary>
     public static readonly List<string> labels = new List<string>();
 
-    public static void Label(Rect position, string text) => labels.Add(text);
     public static void Label(Rect position, string text, GUIStyle style) => labels.Add(text);
 }
 

@@ -33,8 +33,6 @@ public class Transform : Component
         get => wr;
         set { lr = Norm(par == null ? value : Quaternion.Inverse(par.wr) * value); Changed(); }
     }
-    /// <summary>The world scale, approximated per axis (no skew).</summary>
-    public Vector3 lossyScale => wsc;
 
     /// <summary>Setting it turns the transform to look along the value.</summary>
     public Vector3 forward { get => wr * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
