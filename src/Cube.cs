@@ -16,7 +16,7 @@ public class Cube : MonoBehaviour
 	public class EventHandler
 	{
 		public Action<Cube, Vector3> OnMoveEnd;
-		public Action<Cube, IntVec2> OnGiftPuckup;
+		public Action<Cube, IntVec2> OnGiftPickup;
 		public Action<Cube> OnDeath;
 	}
 
@@ -129,8 +129,8 @@ public class Cube : MonoBehaviour
 		modifierRollFactor = 1f;
 		if (eventHandler != null && eventHandler.OnMoveEnd != null)
 			eventHandler.OnMoveEnd(this, fromPos);
-		if (map[tile].tileType == TileType.CHEST && eventHandler != null && eventHandler.OnGiftPuckup != null)
-			eventHandler.OnGiftPuckup(this, tile);
+		if (map[tile].tileType == TileType.CHEST && eventHandler != null && eventHandler.OnGiftPickup != null)
+			eventHandler.OnGiftPickup(this, tile);
 		ReactToCurrentTile();
 	}
 

@@ -53,7 +53,7 @@ public class CubeController : Singleton<CubeController>
 		this.map = map;
 		leaderEventHandler = new Cube.EventHandler();
 		leaderEventHandler.OnMoveEnd = OnLeaderMoveEnd;
-		leaderEventHandler.OnGiftPuckup = OnLeaderGiftPickup;
+		leaderEventHandler.OnGiftPickup = OnLeaderGiftPickup;
 		leaderEventHandler.OnDeath = OnLeaderDeath;
 		SetCubeAsLeader(playerCube);
 		leader.transform.position = Global.startPos.ToVector3(0.5f);
