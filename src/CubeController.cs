@@ -66,14 +66,14 @@ public class CubeController : Singleton<CubeController>
 		if (leader.skill == CubeSkill.Twins)
 		{
 			leader.spec.skill = CubeSkill.None;
-			GameObject gameObject = Utils.MakeResObj<GameObject>("Cubes/gou02");
-			gameObject.transform.SetParent(map.transform);
-			gameObject.transform.rotation =
+			GameObject twin = Utils.MakeResObj<GameObject>("Cubes/gou02");
+			twin.transform.SetParent(map.transform);
+			twin.transform.rotation =
 				Quaternion.AngleAxis(180f, Vector3.up);
-			gameObject.transform.position =
+			twin.transform.position =
 				Utils.withY(Global.startPos.ToVector3(0f), 0.5f) +
 				new Vector3(2f, 0f, 0f);
-			gameObject.GetComponent<Cube>().Init(map, new CubeSpec("gou01", "Twins", string.Empty, CubeSkill.None));
+			twin.GetComponent<Cube>().Init(map, new CubeSpec("gou01", "Twins", string.Empty, CubeSkill.None));
 		}
 	}
 
@@ -114,14 +114,14 @@ public class CubeController : Singleton<CubeController>
 		step++;
 		if (HasMemberSkill(CubeSkill.FistShooter))
 		{
-			int num = CountMemberSkill(CubeSkill.FistShooter);
-			num = Mathf.Max(1, Mathf.Min(num, 4));
+			int shooters = CountMemberSkill(CubeSkill.FistShooter);
+			shooters = Mathf.Max(1, Mathf.Min(shooters, 4));
 			// One shooter fires every 4th step, two every 3rd, three every 2nd, four or more every step.
-			if (step % (5 - num) == 0)
+			if (step % (5 - shooters) == 0)
 			{
-				GameObject gameObject = Utils.MakeResObj<GameObject>("Floors/bullet_fist");
-				gameObject.transform.SetParent(map.transform, false);
-				gameObject
+				GameObject bullet = Utils.MakeResObj<GameObject>("Floors/bullet_fist");
+				bullet.transform.SetParent(map.transform, false);
+				bullet
 					.GetComponent<BulletStraight>()
 					.Init(Utils.withY(self.transform.position, 0.5f), Vector3.forward, 8f, 6, "PlayerBullet");
 			}
@@ -130,19 +130,19 @@ public class CubeController : Singleton<CubeController>
 		// forward.
 		if (!isControlStarted)
 		{
-			bool flag = false;
+			bool leftBlocked = false;
 			if (MapUtils.GetObj<NailBoard>(self.transform.position + Vector3.left) != null ||
 			    map.IsHollowAt(Utils.RoundToInt(self.transform.position + Vector3.left)))
 			{
-				flag = true;
+				leftBlocked = true;
 			}
-			bool flag2 = false;
+			bool rightBlocked = false;
 			if (MapUtils.GetObj<NailBoard>(self.transform.position + Vector3.right) != null ||
 			    map.IsHollowAt(Utils.RoundToInt(self.transform.position + Vector3.right)))
 			{
-				flag2 = true;
+				rightBlocked = true;
 			}
-			if (flag && flag2)
+			if (leftBlocked && rightBlocked)
 			{
 				Singleton<GameEventManager>.Inst.Dispatch(GE.UseMoveForward, null);
 			}
@@ -252,10 +252,10 @@ public class CubeController : Singleton<CubeController>
         {
             for (var j = -1; j < 2; j++)
             {
-                var a = p + new IntVec2(j, i);
-                if (map[a].tileType == TileType.FLOOR)
+                var candidate = p + new IntVec2(j, i);
+                if (map[candidate].tileType == TileType.FLOOR)
                 {
-                    return a;
+                    return candidate;
                 }
             }
         }
@@ -264,19 +264,19 @@ public class CubeController : Singleton<CubeController>
 
 	private void AlienWarp(Cube self)
 	{
-		IntVec2? intVec = FindAlienWarpPosition(self.transform.position.RoundToInt());
-		if (intVec != null)
+		IntVec2? warpPos = FindAlienWarpPosition(self.transform.position.RoundToInt());
+		if (warpPos != null)
 		{
 			int index = UnityEngine.Random.Range(0, CubeSpec.table.Count);
 			CubeSpec spec = CubeSpec.table["alien"];
 
-			GameObject gameObject = map.SpawnFriendCube(spec, intVec.Value.ToVector3(0.5f));
-			gameObject.transform.localScale = Vector3.zero;
-			gameObject.transform.DOScale(Vector3.one, 0.5f);
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(Singleton<ResKeeper>.Inst.SpawnParticle);
-			gameObject2.transform.SetParent(map.transform, false);
-			gameObject2.transform.position = gameObject.transform.position.withY(0.1f);
-			UnityEngine.Object.Destroy(gameObject2, 1f);
+			GameObject alien = map.SpawnFriendCube(spec, warpPos.Value.ToVector3(0.5f));
+			alien.transform.localScale = Vector3.zero;
+			alien.transform.DOScale(Vector3.one, 0.5f);
+			GameObject particle = UnityEngine.Object.Instantiate<GameObject>(Singleton<ResKeeper>.Inst.SpawnParticle);
+			particle.transform.SetParent(map.transform, false);
+			particle.transform.position = alien.transform.position.withY(0.1f);
+			UnityEngine.Object.Destroy(particle, 1f);
 		}
 	}
 
@@ -288,12 +288,12 @@ public class CubeController : Singleton<CubeController>
 	{
 		for (var i = 0; i < 20; i++)
 		{
-			var n = UnityEngine.Random.Range(5, 8);
-			var n2 = UnityEngine.Random.Range(3, 4) * Utils.RandomSignInt();
-			var a = p + new IntVec2(n2, n);
-			if (map[a].tileType == TileType.FLOOR)
+			var dy = UnityEngine.Random.Range(5, 8);
+			var dx = UnityEngine.Random.Range(3, 4) * Utils.RandomSignInt();
+			var candidate = p + new IntVec2(dx, dy);
+			if (map[candidate].tileType == TileType.FLOOR)
 			{
-				return a;
+				return candidate;
 			}
 		}
 		return null;
@@ -304,38 +304,38 @@ public class CubeController : Singleton<CubeController>
 	/// </summary>
 	public void DyingScream()
 	{
-		Frog[] array = UnityEngine.Object.FindObjectsOfType<Frog>();
-		foreach (Frog frog in array)
+		Frog[] frogs = UnityEngine.Object.FindObjectsOfType<Frog>();
+		foreach (Frog frog in frogs)
 		{
 			frog.Die();
 		}
-		Bee[] array2 = UnityEngine.Object.FindObjectsOfType<Bee>();
-		foreach (Bee bee in array2)
+		Bee[] bees = UnityEngine.Object.FindObjectsOfType<Bee>();
+		foreach (Bee bee in bees)
 		{
 			bee.Die();
 		}
-		Scorpion[] array3 = UnityEngine.Object.FindObjectsOfType<Scorpion>();
-		foreach (Scorpion scorpion in array3)
+		Scorpion[] scorpions = UnityEngine.Object.FindObjectsOfType<Scorpion>();
+		foreach (Scorpion scorpion in scorpions)
 		{
 			scorpion.Die();
 		}
-		Snake[] array4 = UnityEngine.Object.FindObjectsOfType<Snake>();
-		foreach (Snake snake in array4)
+		Snake[] snakes = UnityEngine.Object.FindObjectsOfType<Snake>();
+		foreach (Snake snake in snakes)
 		{
 			snake.Die();
 		}
-		ShooterFlower[] array5 = UnityEngine.Object.FindObjectsOfType<ShooterFlower>();
-		foreach (ShooterFlower shooterFlower in array5)
+		ShooterFlower[] shooterFlowers = UnityEngine.Object.FindObjectsOfType<ShooterFlower>();
+		foreach (ShooterFlower shooterFlower in shooterFlowers)
 		{
 			shooterFlower.Die();
 		}
-		BulletStraight[] array6 = UnityEngine.Object.FindObjectsOfType<BulletStraight>();
-		foreach (BulletStraight bulletStraight in array6)
+		BulletStraight[] bullets = UnityEngine.Object.FindObjectsOfType<BulletStraight>();
+		foreach (BulletStraight bulletStraight in bullets)
 		{
 			UnityEngine.Object.Destroy(bulletStraight.gameObject);
 		}
-		BunnyKing[] array7 = UnityEngine.Object.FindObjectsOfType<BunnyKing>();
-		foreach (BunnyKing bunnyKing in array7)
+		BunnyKing[] bunnyKings = UnityEngine.Object.FindObjectsOfType<BunnyKing>();
+		foreach (BunnyKing bunnyKing in bunnyKings)
 		{
 			UnityEngine.Object.Destroy(bunnyKing.gameObject);
 		}
@@ -355,15 +355,15 @@ public class CubeController : Singleton<CubeController>
 			}
 			Action action = new Action(() =>
 			{
-				Vector3 vector = leader.transform.position;
+				Vector3 leaderPos = leader.transform.position;
 				GameObject gameObject = Utils.MakeResObj<GameObject>("Floors/gold_coin");
 				Rigidbody body = gameObject.GetComponent<Rigidbody>();
 				body.name = "gcoin" + UnityEngine.Random.Range(0, 999999);
-				body.position = vector + new Vector3(UnityEngine.Random.Range(-4f, 4f), 8f, UnityEngine.Random.Range(-4f, 4f));
+				body.position = leaderPos + new Vector3(UnityEngine.Random.Range(-4f, 4f), 8f, UnityEngine.Random.Range(-4f, 4f));
 				body.rotation = Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f);
 				body.velocity = new Vector3(0f, -3f, 0f);
-				Vector3 a = new Vector3(0f, UnityEngine.Random.Range(0.5f, 1f) * (float)Utils.RandomSign(), 0f) * 800f;
-				body.AddTorque(a, ForceMode.Acceleration);
+				Vector3 torque = new Vector3(0f, UnityEngine.Random.Range(0.5f, 1f) * Utils.RandomSign(), 0f) * 800f;
+				body.AddTorque(torque, ForceMode.Acceleration);
 				// After 1.5 s each coin is frozen in place; the check covers coins already
 				// destroyed.
 				Singleton<FuncRunner>.Inst.Run(1.5f, delegate
@@ -399,19 +399,19 @@ public class CubeController : Singleton<CubeController>
 
 	public int CountMemberSkill(CubeSkill skill)
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < friends.Count; i++)
 		{
 			if (friends[i].skill == skill)
 			{
-				num++;
+				count++;
 			}
 		}
 		if (leader.skill == skill)
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	private bool SetNextCubeAsPlayer()
@@ -437,13 +437,13 @@ public class CubeController : Singleton<CubeController>
 			// The 1.1 factor reaches just past the neighbouring tile centre in each of the four
 			// directions.
 			Cube cube = MapUtils.GetObj<Cube>(self.transform.position + LookDirs[i] * 1.1f);
-			if (!(cube == null) && !friends.Contains(cube) && !cube.IsFallingOrDead)
+			if (cube != null && !friends.Contains(cube) && !cube.IsFallingOrDead)
 			{
 				AddToFriendQueue(cube);
-				TextBubble componentInChildren = cube.GetComponentInChildren<TextBubble>();
-				if (componentInChildren && componentInChildren.gameObject)
+				TextBubble bubble = cube.GetComponentInChildren<TextBubble>();
+				if (bubble && bubble.gameObject)
 				{
-					UnityEngine.Object.Destroy(componentInChildren.gameObject);
+					UnityEngine.Object.Destroy(bubble.gameObject);
 				}
 			}
 		}
@@ -464,15 +464,13 @@ public class CubeController : Singleton<CubeController>
 	{
 		var hashtable = new Hashtable();
 		hashtable.Add("count", friends.Count);
-		Hashtable hashtable2 = hashtable;
-		Singleton<GameEventManager>.Inst.Dispatch(GE.FriendCountChanged, hashtable2);
+		Singleton<GameEventManager>.Inst.Dispatch(GE.FriendCountChanged, hashtable);
 	}
 
 	private bool MoveLeaderCube(Cube cube, MapDir dir)
 	{
-		Vector3 b = Cube.DirectionTable[dir];
-		Vector3 vector = cube.transform.position + b;
-		IntVec2 tilePos = Utils.RoundToInt(vector);
+		Vector3 nextPos = cube.transform.position + Cube.DirectionTable[dir];
+		IntVec2 tilePos = Utils.RoundToInt(nextPos);
 		// A tree blocks the move unless a stomper, on the leader or from the booster, cuts it
 		// first, or the cube is a Ghost.
 		if (map[tilePos].tileType == TileType.TREE)
@@ -499,8 +497,8 @@ public class CubeController : Singleton<CubeController>
 			return false;
 		}
 		// A tile taken by a falling or dead cube does not block the move.
-		Cube obj = MapUtils.GetObj<Cube>(vector);
-		if (obj && !obj.IsFallingOrDead)
+		Cube blocker = MapUtils.GetObj<Cube>(nextPos);
+		if (blocker && !blocker.IsFallingOrDead)
 		{
 			return false;
 		}
@@ -510,12 +508,11 @@ public class CubeController : Singleton<CubeController>
 
 	private static void MoveFriendCube(Cube cube, Vector3 nextPos)
 	{
-		IntVec2 a = Utils.RoundToInt(nextPos);
-		IntVec2 b = Utils.RoundToInt(cube.transform.position);
+		IntVec2 nextTile = Utils.RoundToInt(nextPos);
+		IntVec2 tile = Utils.RoundToInt(cube.transform.position);
 		// The difference must be a single-tile step; Update calls this only when the distance is
 		// 1.
-		MapDir mapDir = Cube.VecToMapDirTable[a - b];
-		cube.Move(mapDir);
+		cube.Move(Cube.VecToMapDirTable[nextTile - tile]);
 	}
 
 	public void ClearMove()
@@ -532,7 +529,7 @@ public class CubeController : Singleton<CubeController>
 		// them from friends.
 		foreach (Cube cube in friends.ToArray())
 		{
-			if (!(cube == null) && !(cube.gameObject == null))
+			if (cube != null && cube.gameObject != null)
 			{
 				cube.ReactToCurrentTile();
 			}
@@ -571,24 +568,24 @@ public class CubeController : Singleton<CubeController>
         cubeRollFactor = Mathf.Max(0.5f, 1f - friends.Count * 0.09f);
         if (leader.IsRolling && joystickMoveDir != MapDir.None)
         {
-            MapDir moveDir = this.joystickMoveDir;
+            MapDir moveDir = joystickMoveDir;
             // A direction change mid-roll sets the whole chain to a 0.75 modifier so the followers
             // stay in step.
             if (moveDir != leader.moveDirAlt)
             {
-                float num = 0.75f;
-                leader.modifierRollFactor = num;
+                float turnRollFactor = 0.75f;
+                leader.modifierRollFactor = turnRollFactor;
                 for (int j = 0; j < friends.Count; j++)
                 {
-                    friends[j].modifierRollFactor = num;
+                    friends[j].modifierRollFactor = turnRollFactor;
                 }
             }
         }
-        if (!leader.IsIdle || this.joystickMoveDir == MapDir.None)
+        if (!leader.IsIdle || joystickMoveDir == MapDir.None)
         {
             return;
         }
-        MapDir dir = this.joystickMoveDir;
+        MapDir dir = joystickMoveDir;
         nextTouchExecuted = true;
         // The position is taken before the move so that the first friend steps into the tile the
         // leader vacates.
@@ -602,17 +599,17 @@ public class CubeController : Singleton<CubeController>
         friends.RemoveAll((Cube x) => x == null);
         // The sort can drop cubes that are no longer linked to the leader, so the count is
         // compared afterwards.
-        CubeController.CubeSorter.Sort(ref friends, leader);
+        CubeSorter.Sort(ref friends, leader);
         for (int i = 0; i < friends.Count; i++)
         {
             Cube cube = friends[i];
-            IntVec2 a = Utils.RoundToInt(cube.transform.position);
-            Vector3 b = (i == 0) ? position : friends[i - 1].transform.position;
-            int num2 = a.RectDistance(Utils.RoundToInt(b));
+            IntVec2 tile = Utils.RoundToInt(cube.transform.position);
+            Vector3 target = (i == 0) ? position : friends[i - 1].transform.position;
+            int distance = tile.RectDistance(Utils.RoundToInt(target));
             // A friend moves only when it is exactly one tile behind the cube it follows.
-            if (num2 == 1)
+            if (distance == 1)
             {
-                CubeController.MoveFriendCube(cube, b);
+                MoveFriendCube(cube, target);
             }
         }
         if (count != friends.Count)
@@ -671,30 +668,30 @@ public class CubeController : Singleton<CubeController>
 	{
 		public static void Sort(ref List<Cube> queue, Cube root)
 		{
-			List<Cube> list = new List<Cube>(queue.Count);
-			CubeController.CubeSorter.SearchBody(queue, root, list);
-			queue = list;
+			List<Cube> sorted = new List<Cube>(queue.Count);
+			SearchBody(queue, root, sorted);
+			queue = sorted;
 		}
 
 		private static void SearchBody(List<Cube> queue, Cube root, List<Cube> freshQueue)
 		{
-			if (CubeController.CubeSorter.IsLeaf(queue, root))
+			if (IsLeaf(queue, root))
 			{
 				return;
 			}
-			int num = 0;
-			while (num < queue.Count)
+			int i = 0;
+			while (i < queue.Count)
 			{
-				Cube cube = queue[num];
-				if (CubeController.CubeSorter.IsAdjacent(root, cube) && !cube.IsFallingOrDead)
+				Cube cube = queue[i];
+				if (IsAdjacent(root, cube) && !cube.IsFallingOrDead)
 				{
 					freshQueue.Add(cube);
 					queue.Remove(cube);
-					CubeController.CubeSorter.SearchBody(queue, cube, freshQueue);
+					SearchBody(queue, cube, freshQueue);
 				}
 				else
 				{
-					num++;
+					i++;
 				}
 			}
 		}
@@ -710,7 +707,7 @@ public class CubeController : Singleton<CubeController>
 		{
 			for (int i = 0; i < queue.Count; i++)
 			{
-				if (CubeController.CubeSorter.IsAdjacent(root, queue[i]))
+				if (IsAdjacent(root, queue[i]))
 				{
 					return false;
 				}
