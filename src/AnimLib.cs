@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Runtime.InteropServices;
 using DG.Tweening;
 
 public class AnimLib
@@ -63,12 +62,12 @@ public class AnimLib
         return wave;
     }
 
-    public static void FlyIn(GameObject o, float duration, Vector2 deltaVec, [Optional][DefaultParameterValue(null)]Action done, [Optional][DefaultParameterValue(Ease.Linear)]Ease ease)
+    public static void FlyIn(GameObject o, float duration, Vector2 deltaVec, Action done = null, Ease ease = Ease.Linear)
     {
         var rt = o.GetComponent<RectTransform>();
         // The panel starts offset by deltaVec and slides back to where it was. For example,
         // deltaVec (0,-500) makes it rise from 500 units below.
-        var origPos = (Vector2)rt.anchoredPosition;
+        var origPos = rt.anchoredPosition;
         rt.anchoredPosition = origPos + deltaVec;
         rt.DOAnchorPos(origPos, duration).SetEase(ease).OnComplete(delegate {
             if (done != null)
@@ -78,7 +77,7 @@ public class AnimLib
         });
     }
 
-    public static void FlyOut(GameObject o, float duration, Vector2 deltaVec, [Optional] [DefaultParameterValue(null)]Action done, [Optional][DefaultParameterValue(Ease.Linear)]Ease ease)
+    public static void FlyOut(GameObject o, float duration, Vector2 deltaVec, Action done = null, Ease ease = Ease.Linear)
     {
         var rt = o.GetComponent<RectTransform>();
         // The panel is left at origPos + deltaVec. Restoring its position is up to the caller.
@@ -92,7 +91,7 @@ public class AnimLib
         });
     }
 
-    public static void ScaleIn(Transform t, float duration, [Optional][DefaultParameterValue(Ease.Linear)] Ease ease)
+    public static void ScaleIn(Transform t, float duration, Ease ease = Ease.Linear)
     {
         // The target is whatever localScale is at call time.
         var orig = t.localScale;

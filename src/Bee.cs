@@ -37,8 +37,8 @@ public class Bee : Actor
         var origY = view.transform.localPosition.y;
         // Loops forever (-1). The bob moves 0.3 up and back every 0.8 s, and the scale pulses to
         // 1.1 every 0.5 s.
-        Utils.Make(DG.Tweening.DOTween.Sequence(), view.transform.DOLocalMoveY(origY + 0.3f, 0.4f), view.transform.DOLocalMoveY(origY, 0.4f)).SetLoops(-1);
-        Utils.Make(DG.Tweening.DOTween.Sequence(), transform.DOScale(Vector3.one * 1.1f, 0.25f), transform.DOScale(Vector3.one * 1.0f, 0.25f)).SetLoops(-1).SetEase(DG.Tweening.Ease.Linear);
+        Utils.Make(DOTween.Sequence(), view.transform.DOLocalMoveY(origY + 0.3f, 0.4f), view.transform.DOLocalMoveY(origY, 0.4f)).SetLoops(-1);
+        Utils.Make(DOTween.Sequence(), transform.DOScale(Vector3.one * 1.1f, 0.25f), transform.DOScale(Vector3.one * 1.0f, 0.25f)).SetLoops(-1).SetEase(Ease.Linear);
         // The bee starts fully transparent. Update drives the alpha.
         meshRenderer.material.color = new Color(1, 1, 1, 0);
     }

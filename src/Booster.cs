@@ -19,7 +19,7 @@ public class Booster : MonoBehaviour
     public BoosterType boosterType;
     private bool statusMode;
     private float timer = 0;
-    private global::System.Collections.Generic.IEnumerator<float> blinkingCoro;
+    private IEnumerator<float> blinkingCoro;
 
     /// <summary>
     /// The empty default delegate lets the event be invoked with no subscribers.
