@@ -516,10 +516,10 @@ namespace MapExt
             while (true)
             {
                 int up = UnityEngine.Random.Range(yMin, yMax);
-                int left = UnityEngine.Random.value < 0.5f ? UnityEngine.Random.Range(xMin, xMax) : UnityEngine.Random.Range(xMin, xMax) * -1;
+                int shift = UnityEngine.Random.value < 0.5f ? UnityEngine.Random.Range(xMin, xMax) : UnityEngine.Random.Range(xMin, xMax) * -1;
 
                 // PositiveMod keeps x in 0..size.x-1 even after a negative shift.
-                x = Utils.PositiveMod(x + left, size.x);
+                x = Utils.PositiveMod(x + shift, size.x);
                 y += up;
 
                 // After PositiveMod x is always inside the grid, so only y can run past the top.
@@ -571,9 +571,9 @@ namespace MapExt
             while (true)
             {
                 int up = UnityEngine.Random.Range(1, 3);
-                int left = UnityEngine.Random.value < 0.5f ? UnityEngine.Random.Range(1, 2) : UnityEngine.Random.Range(1, 2) * -1;
+                int shift = UnityEngine.Random.value < 0.5f ? UnityEngine.Random.Range(1, 2) : UnityEngine.Random.Range(1, 2) * -1;
 
-                x = Utils.PositiveMod(x + left, size.x);
+                x = Utils.PositiveMod(x + shift, size.x);
                 y += up;
 
                 if (y >= size.y)
@@ -611,12 +611,12 @@ namespace MapExt
 
                 for (int j = 0; j < 4; j++)
                 {
-                    IntVec2 wkwk = picked + FourWay[j];
+                    IntVec2 neighbour = picked + FourWay[j];
                     // Wrap both coordinates so neighbours of edge cells stay inside the array.
-                    wkwk = new IntVec2(Utils.PositiveMod(wkwk.x, size.x), Utils.PositiveMod(wkwk.y, size.y));
+                    neighbour = new IntVec2(Utils.PositiveMod(neighbour.x, size.x), Utils.PositiveMod(neighbour.y, size.y));
 
-                    if (!done.Contains(wkwk))
-                        candidates.Add(wkwk);
+                    if (!done.Contains(neighbour))
+                        candidates.Add(neighbour);
                 }
 
                 // ElementAt walks the hash set, so each pick costs time linear in the frontier
@@ -715,12 +715,12 @@ namespace MapExt
                 }
             }
 
-            IntVec2 g = new IntVec2(UnityEngine.Random.Range(2, 3) * Utils.RandomSignInt(), UnityEngine.Random.Range(2, 3) * Utils.RandomSignInt());
+            IntVec2 offset = new IntVec2(UnityEngine.Random.Range(2, 3) * Utils.RandomSignInt(), UnityEngine.Random.Range(2, 3) * Utils.RandomSignInt());
             for (int x = 0; x < r2.x; x++)
             {
                 for (int y = 0; y < r2.y; y++)
                 {
-                    IntVec2 paint = (pivot + g + new IntVec2(x, y)).PositiveMod(size);
+                    IntVec2 paint = (pivot + offset + new IntVec2(x, y)).PositiveMod(size);
                     TileType type = KeyProb<TileType>.FetchKeyByProb(tileTable, UnityEngine.Random.value);
                     stuff[paint.x, paint.y] = new Cell(type);
                 }
