@@ -721,15 +721,14 @@ public class Map : MonoBehaviour {
 
 			}
 
-			float z = relativeLeaderPos.y;
 			// The two sea planes leapfrog every 1000 units. In an even thousand, sea2 moves to the
 			// next boundary; in an odd one, sea1 does.
-			int convertPos = ((int)z / 1000);   // y here is Z after converting to Y rotation
-			if (convertPos % 2 == 0) {
-				sea2.transform.position = new Vector3(0, -0.4f, (convertPos + 1) * 1000);
+			int thousands = relativeLeaderPos.y / 1000;   // y here is Z after converting to Y rotation
+			if (thousands % 2 == 0) {
+				sea2.transform.position = new Vector3(0, -0.4f, (thousands + 1) * 1000);
 			}
 			else {
-				sea1.transform.position = new Vector3(0, -0.4f, (convertPos + 1) * 1000);
+				sea1.transform.position = new Vector3(0, -0.4f, (thousands + 1) * 1000);
 			}
 
 			CubeController.Inst.stageRollFactor = currentStage.speedFactor;
@@ -979,7 +978,7 @@ public class Map : MonoBehaviour {
 		var o = MapPoolManager.Inst.Get(floorPrefab);
 		o.transform.SetParent(transform, false);
 		o.transform.position = p.ToVector3(0);
-		o.transform.rotation = facings[Random.Range(0,4)];
+		o.transform.rotation = facings[Random.Range(0, facings.Length)];
 		return o;
 	}
 
