@@ -356,8 +356,8 @@ public class CubeController : Singleton<CubeController>
 			Action action = new Action(() =>
 			{
 				Vector3 leaderPos = leader.transform.position;
-				GameObject gameObject = Utils.MakeResObj<GameObject>("Floors/gold_coin");
-				Rigidbody body = gameObject.GetComponent<Rigidbody>();
+				GameObject coin = Utils.MakeResObj<GameObject>("Floors/gold_coin");
+				Rigidbody body = coin.GetComponent<Rigidbody>();
 				body.name = "gcoin" + UnityEngine.Random.Range(0, 999999);
 				body.position = leaderPos + new Vector3(UnityEngine.Random.Range(-4f, 4f), 8f, UnityEngine.Random.Range(-4f, 4f));
 				body.rotation = Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f);
